@@ -1,0 +1,9 @@
+namespace SyroFen
+{
+    public interface ILoadingOverlay
+    {
+        void Show(string text);
+
+        void Hide();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace SyroFen
+{
+    public interface IGlobalization
+    {
+        CultureInfo GetCurrentCultureInfo();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyroFen.Services
+{
+    public interface IKeyboardHelper
+    {
+        void HideKeyboard();
+    }
+}
