@@ -57,7 +57,7 @@ namespace SyroFen
                 Title = RALVIDORRes.Back + "   |   " + title;
             }
             this.ralvidorDeviceSettings = ralvidorDeviceSettings;
-            if (ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceMode.Force)
+            if (ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceSettings.DeviceModes.ForceGauge)
             {
                 inputSection.Remove(voltageEntry);
                 weightEntry.Label = string.Format(CultureInfo.InvariantCulture, RALVIDORRes.CalibrationWeight, ralvidorDeviceSettings.Unit.ToLocalizedString());
@@ -108,16 +108,16 @@ namespace SyroFen
         public void Calibrate(object o, EventArgs e)
         {
             double value;
-            if (double.TryParse(ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceMode.Force ? weightEntry.Text : voltageEntry.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+            if (double.TryParse(ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceSettings.DeviceModes.ForceGauge ? weightEntry.Text : voltageEntry.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
             {
-                if (ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceMode.Force)
+                if (ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceSettings.DeviceModes.ForceGauge)
                 {
                     value = RALVIDORDeviceSettings.ConvertUnitToN(value, ralvidorDeviceSettings.Unit);
                 }
                 //value is in N, device requests mN
                 int uvalue = (int)(value * 1000);
                 ralvidorDeviceSettings.Calibrate(ralvidorDeviceSettings.DeviceMode, uvalue);
-                if (ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceMode.Force)
+                if (ralvidorDeviceSettings.DeviceMode == RALVIDORDeviceSettings.DeviceModes.ForceGauge)
                 {
                     weightEntry.Placeholder = string.Format(CultureInfo.InvariantCulture, "{0:f2}", RALVIDORDeviceSettings.ConvertNToUnit((float)uvalue / 1000.0f, ralvidorDeviceSettings.Unit));
                     weightEntry.Text = "";

@@ -12,7 +12,7 @@ using SyroFen.Pages;
 
 namespace SyroFen
 {
-	public class App : Application
+	public partial class App : Application
 	{
 		public static IAdapter Adapter = null;
 		public Page mainPage;
@@ -21,6 +21,7 @@ namespace SyroFen
 		public App(IAdapter adapter)
 		{
 			Adapter = adapter;
+			InitializeApp();
 			StartWithBluetoothCheck();
 		}
 
@@ -58,8 +59,8 @@ namespace SyroFen
 
 		protected override void OnSleep()
 		{
+			MessagingCenter.Send(this, "OnSleep");
 			if (!IsInMeasurementScreen()){
-				MessagingCenter.Send(this, "OnSleep");
 				if (RALVIDORDevice.CurrentDevice != null)
 				{
 					RALVIDORDevice.CurrentDevice.Disconnect();
@@ -76,7 +77,14 @@ namespace SyroFen
 				RALVIDORRes.Culture = DependencyService.Get<IGlobalization>().GetCurrentCultureInfo();
 			}
 
-			CreateSyroFenPages();
+			if (!Adapter.HasBluetooth)
+				MainPage = new BluetoothUnavailablePage(BluetoothUnavailablePage.BluetoothMissingCause.BluetoothMissing);
+			else if (!Adapter.HasBLESupport)
+				MainPage = new BluetoothUnavailablePage(BluetoothUnavailablePage.BluetoothMissingCause.LESupportMissing);
+			else if (!Adapter.BluetoothIsEnabled)
+				MainPage = new BluetoothUnavailablePage(BluetoothUnavailablePage.BluetoothMissingCause.BluetoothDisabled);
+			else
+				CreateSyroFenPages();
 		}
 
 		void CreateSyroFenPages()

@@ -1,4 +1,3 @@
-using RALVIDORCom;
 using Robotics.Mobile.Core.Bluetooth.LE;
 using System;
 using System.Globalization;
