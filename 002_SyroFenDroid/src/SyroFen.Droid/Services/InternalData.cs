@@ -2,6 +2,7 @@ using Android;
 using Android.Content;
 using System;
 using System.Globalization;
+[assembly: Xamarin.Forms.Dependency(typeof(SyroFen.Globalization))]
 
 namespace SyroFen
 {

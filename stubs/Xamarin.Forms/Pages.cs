@@ -1,0 +1,239 @@
+// Stand-in for Xamarin.Forms (no registry serves it): pages, navigation and the application.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Forms
+{
+    public interface INavigation
+    {
+        IReadOnlyList<Page> NavigationStack { get; }
+        Task PushAsync(Page page);
+        Task<Page> PopAsync();
+        Task PopToRootAsync();
+    }
+
+    public class NavigationEventArgs : EventArgs
+    {
+        public NavigationEventArgs(Page page) { Page = page; }
+        public Page Page { get; }
+    }
+
+    public interface IConfigPlatform
+    {
+    }
+
+    public interface IPlatformElementConfiguration<out TPlatform, out TElement> where TPlatform : IConfigPlatform where TElement : Element
+    {
+        TElement Element { get; }
+    }
+
+    sealed class PlatformElementConfiguration<TPlatform, TElement> : IPlatformElementConfiguration<TPlatform, TElement>
+        where TPlatform : IConfigPlatform where TElement : Element
+    {
+        public PlatformElementConfiguration(TElement element) { Element = element; }
+        public TElement Element { get; }
+    }
+
+    public class Page : VisualElement
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page));
+        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page));
+
+        public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
+        public IList<ToolbarItem> ToolbarItems { get; }
+
+        // The NavigationPage this page is in (or is); null outside one.
+        public INavigation Navigation
+        {
+            get
+            {
+                for (Element element = this; element != null; element = element.Parent)
+                    if (element is NavigationPage navigation)
+                        return navigation;
+                return null;
+            }
+        }
+
+        public Task DisplayAlert(string title, string message, string cancel) => DisplayAlert(title, message, null, cancel);
+
+        // Answered by the user through the platform; at once (false, null) without one.
+        public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
+            => Device.PlatformServices?.DisplayAlert(this, title, message, accept, cancel) ?? Task.FromResult(false);
+
+        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
+            => Device.PlatformServices?.DisplayActionSheet(this, title, cancel, destruction, buttons) ?? Task.FromResult<string>(null);
+
+        protected virtual void OnAppearing() { }
+        protected virtual void OnDisappearing() { }
+
+        public virtual void SendAppearing() => OnAppearing();
+        public virtual void SendDisappearing() => OnDisappearing();
+
+        // Android's back button: true when the page handled it.
+        public virtual bool SendBackButtonPressed() => false;
+
+        public IPlatformElementConfiguration<T, Page> On<T>() where T : IConfigPlatform => new PlatformElementConfiguration<T, Page>(this);
+    }
+
+    [ContentProperty("Content")]
+    public class ContentPage : Page
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage),
+            propertyChanged: ContentView.Reparent);
+
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public override IEnumerable<Element> LogicalChildren => Content == null ? new Element[0] : new Element[] { Content };
+    }
+
+    // Keeps the page stack; pages appear and disappear while the NavigationPage itself is shown.
+    public class NavigationPage : Page, INavigation
+    {
+        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage));
+
+        readonly List<Page> stack = new List<Page>();
+        bool shown;
+
+        public NavigationPage(Page root) { PushAsync(root); }
+
+        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
+
+        public Page CurrentPage => stack.LastOrDefault();
+        public IEnumerable<Page> Pages => stack;
+        public IReadOnlyList<Page> NavigationStack => stack;
+        public override IEnumerable<Element> LogicalChildren => stack;
+
+        public event EventHandler<NavigationEventArgs> Popped;
+
+        public Task PushAsync(Page page)
+        {
+            if (shown)
+                CurrentPage?.SendDisappearing();
+            stack.Add(page);
+            page.Parent = this;
+            OnPropertyChanged(nameof(CurrentPage));
+            if (shown)
+                page.SendAppearing();
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopAsync()
+        {
+            if (stack.Count < 2)
+                return Task.FromResult<Page>(null);
+            var page = CurrentPage;
+            if (shown)
+                page.SendDisappearing();
+            Remove(page);
+            if (shown)
+                CurrentPage.SendAppearing();
+            return Task.FromResult(page);
+        }
+
+        // Only the top page disappears and the root appears; Popped is raised for each page taken off, top first.
+        public Task PopToRootAsync()
+        {
+            if (stack.Count < 2)
+                return Task.CompletedTask;
+            if (shown)
+                CurrentPage.SendDisappearing();
+            while (stack.Count > 1)
+                Remove(CurrentPage);
+            if (shown)
+                CurrentPage.SendAppearing();
+            return Task.CompletedTask;
+        }
+
+        void Remove(Page page)
+        {
+            stack.Remove(page);
+            page.Parent = null;
+            OnPropertyChanged(nameof(CurrentPage));
+            Popped?.Invoke(this, new NavigationEventArgs(page));
+        }
+
+        public override void SendAppearing()
+        {
+            shown = true;
+            base.SendAppearing();
+            CurrentPage?.SendAppearing();
+        }
+
+        public override void SendDisappearing()
+        {
+            CurrentPage?.SendDisappearing();
+            base.SendDisappearing();
+            shown = false;
+        }
+
+        public override bool SendBackButtonPressed()
+        {
+            if (stack.Count < 2)
+                return false;
+            PopAsync();
+            return true;
+        }
+    }
+
+    public class Application : Element
+    {
+        Page mainPage;
+
+        public Application() { Current = this; }
+
+        public static Application Current { get; set; }
+
+        // Setting it makes the old page disappear and the new one appear.
+        public Page MainPage
+        {
+            get { return mainPage; }
+            set
+            {
+                if (mainPage == value)
+                    return;
+                var old = mainPage;
+                old?.SendDisappearing();
+                if (old != null)
+                    old.Parent = null;
+                mainPage = value;
+                if (value != null)
+                    value.Parent = this;
+                OnPropertyChanged();
+                value?.SendAppearing();
+            }
+        }
+
+        public override IEnumerable<Element> LogicalChildren => mainPage == null ? new Element[0] : new Element[] { mainPage };
+
+        protected virtual void OnStart() { }
+        protected virtual void OnSleep() { }
+        protected virtual void OnResume() { }
+
+        public void SendStart() => OnStart();
+        public void SendSleep() => OnSleep();
+        public void SendResume() => OnResume();
+    }
+}
+
+namespace Xamarin.Forms.PlatformConfiguration
+{
+    public sealed class iOS : IConfigPlatform
+    {
+    }
+}
+
+namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
+{
+    public static class Page
+    {
+        public static readonly BindableProperty SafeAreaInsetsProperty = BindableProperty.CreateAttached("SafeAreaInsets", typeof(Thickness), typeof(Page));
+
+        // iOS's notch insets: none on this platform.
+        public static Thickness SafeAreaInsets(this IPlatformElementConfiguration<iOS, Forms.Page> config)
+            => (Thickness)config.Element.GetValue(SafeAreaInsetsProperty);
+    }
+}
