@@ -30,8 +30,13 @@ namespace Robotics.Mobile.Core.Bluetooth.LE
         public bool BPermissionNotDetermined => false;
         public bool BPermissionAllowed => true;
 
+        // The phone has one radio: a new Adapter (the app started again) ends the previous one's scan.
+        static Adapter radio;
+
         public Adapter()
         {
+            radio?.StopScanningForDevices();
+            radio = this;
             string serials = Environment.GetEnvironmentVariable("SYROFEN_SENSORS") ?? "1042,517";
             foreach (string s in serials.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
             {
