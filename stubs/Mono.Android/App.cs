@@ -10,7 +10,7 @@ using Android.Views;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1 }
+    public enum Result { Canceled = 0 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
@@ -39,8 +39,6 @@ namespace Android.App
         protected internal virtual void OnResume() { }
         protected internal virtual void OnPause() { }
         protected internal virtual void OnStop() { }
-        protected internal virtual void OnRestart() { }
-        protected internal virtual void OnDestroy() { }
         protected internal virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
         // Back on the app's first screen: the app goes to the background.
@@ -76,10 +74,7 @@ namespace Android.App
         public static void Launch(Activity activity, params string[] granted)
         {
             if (Current != null)
-            {
                 Background();
-                Current.OnDestroy();
-            }
             Dialogs.Clear(); Notifications.Clear(); Granted.Clear(); Errors.Clear(); Notes.Clear();
             Granted.UnionWith(granted);
             Opened = null;
@@ -100,7 +95,7 @@ namespace Android.App
         public static void Foreground()
         {
             Opened = null;
-            if (stopped) { stopped = false; Current.OnRestart(); Current.OnStart(); }
+            if (stopped) { stopped = false; Current.OnStart(); }
             if (!resumed) { resumed = true; Current.OnResume(); }
         }
 
@@ -178,7 +173,6 @@ namespace Android.App
         internal readonly List<(string Text, Action Press)> buttons = new List<(string Text, Action Press)>();
 
         public Dialog(Context context) { }
-        public void SetTitle(string title) => this.title = title;
         public void Show() { if (!ActivityThread.Dialogs.Contains(this)) ActivityThread.Dialogs.Add(this); }
         public void Hide() => ActivityThread.Dialogs.Remove(this);
         public void Dismiss() => Hide();
@@ -199,7 +193,7 @@ namespace Android.App
         {
             readonly AlertDialog dialog;
             public Builder(Context context) { dialog = new AlertDialog(context); }
-            public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
+            public Builder SetTitle(string title) { dialog.title = title; return this; }
             public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {

@@ -1,4 +1,4 @@
-// Stand-in for Xam.Plugin.DeviceOrientation (served by no registry): holds the locked orientation; only iOS branches call it.
+// Stand-in for Xam.Plugin.DeviceOrientation (served by no registry): accepts the orientation lock; only iOS branches call it.
 using Plugin.DeviceOrientation.Abstractions;
 
 namespace Plugin.DeviceOrientation
@@ -7,16 +7,12 @@ namespace Plugin.DeviceOrientation
     {
         public static CrossDeviceOrientation Current { get; } = new CrossDeviceOrientation();
 
-        public DeviceOrientations? LockedOrientation { get; private set; }
-
         public void LockOrientation(DeviceOrientations orientation)
         {
-            LockedOrientation = orientation;
         }
 
         public void UnlockOrientation()
         {
-            LockedOrientation = null;
         }
     }
 }
@@ -25,8 +21,6 @@ namespace Plugin.DeviceOrientation.Abstractions
 {
     public enum DeviceOrientations
     {
-        Undefined,
-        Landscape,
         Portrait
     }
 }

@@ -100,9 +100,10 @@ namespace Robotics.Mobile.Core.Bluetooth.LE
             return done.Task;
         }
 
+        // A radio knows only its own devices (a previous start's are not its).
         public void DisconnectDevice(IDevice device)
         {
-            Drop((Dev)device);
+            if (((Dev)device).adapter == this) Drop((Dev)device);
         }
 
         // For tests: the connected sensor with this serial goes out of range. False when none is connected.
@@ -138,7 +139,7 @@ namespace Robotics.Mobile.Core.Bluetooth.LE
 
         class Dev : IDevice
         {
-            readonly Adapter adapter;
+            public readonly Adapter adapter;
             public readonly int Radio;
             public readonly Sensor Sensor; // null: the device that is no sensor
             public bool Connected;

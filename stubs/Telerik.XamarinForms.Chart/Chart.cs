@@ -71,8 +71,7 @@ namespace Telerik.XamarinForms.Chart
     public enum AxisLabelFitMode
     {
         None,
-        MultiLine,
-        Rotate
+        MultiLine
     }
 
     public abstract class CartesianSeries : Element
@@ -120,8 +119,7 @@ namespace Telerik.XamarinForms.Chart
     {
         None,
         X,
-        Y,
-        XY
+        Y
     }
 
     public abstract class ChartBehavior
@@ -138,8 +136,6 @@ namespace Telerik.XamarinForms.Chart
     public enum ChartPanZoomMode
     {
         None,
-        Horizontal,
-        Vertical,
-        Both
+        Horizontal
     }
 }

@@ -35,26 +35,24 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum DisplayOrientation { Unknown, Portrait, Landscape }
+    public enum DisplayOrientation { Portrait, Landscape }
 
     public struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, DisplayOrientation orientation) { Width = width; Height = height; Orientation = orientation; }
-        public double Width { get; }
+        public DisplayInfo(double height, DisplayOrientation orientation) { Height = height; Orientation = orientation; }
         public double Height { get; }
         public DisplayOrientation Orientation { get; }
     }
 
     public class DisplayInfoChangedEventArgs : EventArgs
     {
-        public DisplayInfoChangedEventArgs(DisplayInfo displayInfo) { DisplayInfo = displayInfo; }
         public DisplayInfo DisplayInfo { get; }
     }
 
     public static class DeviceDisplay
     {
         // One portrait display that never turns: nothing changes it.
-        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 2340, DisplayOrientation.Portrait);
+        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(2340, DisplayOrientation.Portrait);
         public static event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
     }
 

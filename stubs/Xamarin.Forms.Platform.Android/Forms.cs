@@ -39,16 +39,14 @@ namespace Xamarin.Forms.Platform.Android
             Looper.MainLooper.PostDelayed(Tick, (long)interval.TotalMilliseconds);
         }
 
-        public Task<bool> DisplayAlert(Page page, string title, string message, string accept, string cancel)
+        public Task DisplayAlert(Page page, string title, string message, string cancel)
         {
-            var result = new TaskCompletionSource<bool>();
+            var result = new TaskCompletionSource();
             activity.RunOnUiThread(() =>
             {
                 var builder = new AlertDialog.Builder(activity).SetTitle(title).SetMessage(message);
-                if (accept != null)
-                    builder.SetPositiveButton(accept, (s, e) => result.TrySetResult(true));
                 if (cancel != null)
-                    builder.SetNegativeButton(cancel, (s, e) => result.TrySetResult(false));
+                    builder.SetNegativeButton(cancel, (s, e) => result.TrySetResult());
                 builder.Create().Show();
             });
             return result.Task;

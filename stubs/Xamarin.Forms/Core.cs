@@ -19,14 +19,14 @@ namespace Xamarin.Forms.Internals
         string RuntimePlatform { get; }
         void BeginInvokeOnMainThread(Action action);
         void StartTimer(TimeSpan interval, Func<bool> callback);
-        Task<bool> DisplayAlert(Page page, string title, string message, string accept, string cancel);
+        Task DisplayAlert(Page page, string title, string message, string cancel);
         Task<string> DisplayActionSheet(Page page, string title, string cancel, string destruction, string[] buttons);
     }
 }
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
+    public enum BindingMode { OneWay }
 
     public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
 
@@ -34,38 +34,29 @@ namespace Xamarin.Forms
     {
         public string PropertyName { get; }
         public Type ReturnType { get; }
-        public Type DeclaringType { get; }
         public object DefaultValue { get; }
-        public BindingMode DefaultBindingMode { get; }
         internal BindingPropertyChangedDelegate Changed { get; }
 
-        BindableProperty(string name, Type returnType, Type declaringType, object defaultValue, BindingMode mode, BindingPropertyChangedDelegate changed)
+        BindableProperty(string name, Type returnType, object defaultValue, BindingPropertyChangedDelegate changed)
         {
             PropertyName = name;
             ReturnType = returnType;
-            DeclaringType = declaringType;
             DefaultValue = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null);
-            DefaultBindingMode = mode;
             Changed = changed;
         }
 
+        // Also for attached properties (Grid.Row, ...): the loader finds them by name as fields <Name>Property.
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
+            BindingPropertyChangedDelegate propertyChanged = null)
         {
-            return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
-        }
-
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null)
-        {
-            return Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
+            return new BindableProperty(propertyName, returnType, defaultValue, propertyChanged);
         }
 
         public static BindableProperty Create<TDeclarer, TPropertyType>(Expression<Func<TDeclarer, TPropertyType>> getter,
             TPropertyType defaultValue, BindingMode defaultBindingMode = BindingMode.OneWay) where TDeclarer : BindableObject
         {
             var name = ((MemberExpression)getter.Body).Member.Name;
-            return Create(name, typeof(TPropertyType), typeof(TDeclarer), defaultValue, defaultBindingMode);
+            return Create(name, typeof(TPropertyType), typeof(TDeclarer), defaultValue);
         }
     }
 
@@ -121,7 +112,7 @@ namespace Xamarin.Forms
         {
             if (source == null)
             {
-                target.SetValueCore(property, property.DefaultValue);
+                target.SetValue(property, property.DefaultValue);
                 return;
             }
             object value = source;
@@ -131,7 +122,7 @@ namespace Xamarin.Forms
                 value = binding.Converter.Convert(value, property.ReturnType, null, CultureInfo.CurrentUICulture);
             else if (value != null && property.ReturnType == typeof(string))
                 value = value.ToString();
-            target.SetValueCore(property, value);
+            target.SetValue(property, value);
         }
     }
 
@@ -199,11 +190,6 @@ namespace Xamarin.Forms
         }
 
         public void SetValue(BindableProperty property, object value)
-        {
-            SetValueCore(property, value);
-        }
-
-        internal void SetValueCore(BindableProperty property, object value)
         {
             var old = GetValue(property);
             if (Equals(old, value))
@@ -275,6 +261,17 @@ namespace Xamarin.Forms
                 child.SetInheritedBindingContext(BindingContext);
         }
 
+        // The propertyChanged of a property that holds one child element (Content, View, Root).
+        internal static void Reparent(BindableObject parent, object oldChild, object newChild)
+        {
+            if (oldChild is Element old)
+                old.Parent = null;
+            if (newChild is Element child)
+                child.Parent = (Element)parent;
+        }
+
+        internal static IEnumerable<Element> One(Element child) => child == null ? new Element[0] : new[] { child };
+
         // Looks the name up in the name scope of the nearest XAML root at or above this element.
         public T FindByName<T>(string name)
         {
@@ -295,13 +292,6 @@ namespace Xamarin.Forms
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            item.Parent = owner;
-        }
-
-        protected override void SetItem(int index, T item)
-        {
-            this[index].Parent = null;
-            base.SetItem(index, item);
             item.Parent = owner;
         }
 
@@ -341,10 +331,10 @@ namespace Xamarin.Forms
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        // Nothing here changes whether a command can execute.
+        public event EventHandler CanExecuteChanged { add { } remove { } }
         public bool CanExecute(object parameter) => canExecute?.Invoke() ?? true;
         public void Execute(object parameter) => execute();
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
@@ -430,7 +420,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum TargetPlatform { Other, iOS, Android, WinPhone, Windows }
+    public enum TargetPlatform { Other, iOS, Android, WinPhone }
 
     public static class Device
     {
@@ -476,8 +466,7 @@ namespace Xamarin.Forms
             {
                 case NamedSize.Micro: return 10;
                 case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                default: return 14;
+                default: return 22;
             }
         }
     }

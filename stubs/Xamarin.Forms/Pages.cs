@@ -10,7 +10,6 @@ namespace Xamarin.Forms
     {
         IReadOnlyList<Page> NavigationStack { get; }
         Task PushAsync(Page page);
-        Task<Page> PopAsync();
         Task PopToRootAsync();
     }
 
@@ -59,11 +58,9 @@ namespace Xamarin.Forms
             }
         }
 
-        public Task DisplayAlert(string title, string message, string cancel) => DisplayAlert(title, message, null, cancel);
-
-        // Answered by the user through the platform; at once (false, null) without one.
-        public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
-            => Device.PlatformServices?.DisplayAlert(this, title, message, accept, cancel) ?? Task.FromResult(false);
+        // Answered by the user through the platform; at once without one.
+        public Task DisplayAlert(string title, string message, string cancel)
+            => Device.PlatformServices?.DisplayAlert(this, title, message, cancel) ?? Task.CompletedTask;
 
         public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
             => Device.PlatformServices?.DisplayActionSheet(this, title, cancel, destruction, buttons) ?? Task.FromResult<string>(null);
@@ -84,16 +81,16 @@ namespace Xamarin.Forms
     public class ContentPage : Page
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage),
-            propertyChanged: ContentView.Reparent);
+            propertyChanged: Reparent);
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public override IEnumerable<Element> LogicalChildren => Content == null ? new Element[0] : new Element[] { Content };
+        public override IEnumerable<Element> LogicalChildren => One(Content);
     }
 
     // Keeps the page stack; pages appear and disappear while the NavigationPage itself is shown.
     public class NavigationPage : Page, INavigation
     {
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage));
+        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.Create("BackButtonTitle", typeof(string), typeof(NavigationPage));
 
         readonly List<Page> stack = new List<Page>();
         bool shown;
@@ -121,17 +118,14 @@ namespace Xamarin.Forms
             return Task.CompletedTask;
         }
 
-        public Task<Page> PopAsync()
+        void Pop()
         {
-            if (stack.Count < 2)
-                return Task.FromResult<Page>(null);
             var page = CurrentPage;
             if (shown)
                 page.SendDisappearing();
             Remove(page);
             if (shown)
                 CurrentPage.SendAppearing();
-            return Task.FromResult(page);
         }
 
         // Only the top page disappears and the root appears; Popped is raised for each page taken off, top first.
@@ -174,7 +168,7 @@ namespace Xamarin.Forms
         {
             if (stack.Count < 2)
                 return false;
-            PopAsync();
+            Pop();
             return true;
         }
     }
@@ -185,7 +179,7 @@ namespace Xamarin.Forms
 
         public Application() { Current = this; }
 
-        public static Application Current { get; set; }
+        public static Application Current { get; private set; }
 
         // Setting it makes the old page disappear and the new one appear.
         public Page MainPage
@@ -207,7 +201,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public override IEnumerable<Element> LogicalChildren => mainPage == null ? new Element[0] : new Element[] { mainPage };
+        public override IEnumerable<Element> LogicalChildren => One(mainPage);
 
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }
@@ -230,7 +224,7 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
     public static class Page
     {
-        public static readonly BindableProperty SafeAreaInsetsProperty = BindableProperty.CreateAttached("SafeAreaInsets", typeof(Thickness), typeof(Page));
+        public static readonly BindableProperty SafeAreaInsetsProperty = BindableProperty.Create("SafeAreaInsets", typeof(Thickness), typeof(Page));
 
         // iOS's notch insets: none on this platform.
         public static Thickness SafeAreaInsets(this IPlatformElementConfiguration<iOS, Forms.Page> config)

@@ -6,7 +6,6 @@ namespace Xamarin.Forms
 {
     public readonly record struct Color(double R, double G, double B, double A)
     {
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
         public Color(double value) : this(value, value, value, 1) { }
 
         public static Color Default { get; } = new Color(-1, -1, -1, -1);
@@ -38,7 +37,6 @@ namespace Xamarin.Forms
         public GridLength(double value) : this(value, GridUnitType.Absolute) { }
         public static GridLength Auto { get; } = new GridLength(1, GridUnitType.Auto);
         public static GridLength Star { get; } = new GridLength(1, GridUnitType.Star);
-        public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
     }
 
     public enum LayoutAlignment { Start, Center, End, Fill }
@@ -57,50 +55,43 @@ namespace Xamarin.Forms
 
     public sealed class Keyboard
     {
-        readonly string name;
-        Keyboard(string name) { this.name = name; }
-        public static Keyboard Default { get; } = new Keyboard(nameof(Default));
-        public static Keyboard Numeric { get; } = new Keyboard(nameof(Numeric));
-        public override string ToString() => name;
+        Keyboard() { }
+        public static Keyboard Default { get; } = new Keyboard();
+        public static Keyboard Numeric { get; } = new Keyboard();
     }
 
     public readonly record struct Font(double FontSize);
 
-    public enum NamedSize { Default, Micro, Small, Medium, Large }
+    public enum NamedSize { Micro, Medium, Large }
 
     public enum TextAlignment { Start, Center, End }
 
     [Flags]
-    public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+    public enum FontAttributes { None = 0, Bold = 1 }
 
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    public enum LineBreakMode { WordWrap, TailTruncation }
 
-    public enum Aspect { AspectFit, AspectFill, Fill }
+    public enum Aspect { AspectFit, AspectFill }
 
     public enum StackOrientation { Vertical, Horizontal }
 
-    public enum TableIntent { Menu, Settings, Form, Data }
+    public enum TableIntent { Settings, Data }
 
-    public enum ConstraintType { RelativeToParent, RelativeToView, Constant }
+    public enum ConstraintType { RelativeToParent }
 
     [Flags]
     public enum AbsoluteLayoutFlags
     {
         None = 0,
-        XProportional = 1,
-        YProportional = 2,
-        WidthProportional = 4,
-        HeightProportional = 8,
         PositionProportional = 3,
-        SizeProportional = 12,
         All = 15
     }
 
-    public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
+    public enum FlexDirection { Row, Column }
 
-    public enum FlexAlignItems { Stretch, Center, Start, End }
+    public enum FlexAlignItems { Stretch, Center }
 
-    public enum FlexAlignSelf { Auto, Stretch, Center, Start, End }
+    public enum FlexAlignSelf { Auto, Center }
 
-    public enum FlexJustify { Start, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
+    public enum FlexJustify { Start, SpaceEvenly }
 }

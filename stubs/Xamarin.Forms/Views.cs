@@ -8,23 +8,10 @@ using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
-    public class FocusEventArgs : EventArgs
-    {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
-        {
-            VisualElement = visualElement;
-            IsFocused = isFocused;
-        }
-
-        public VisualElement VisualElement { get; }
-        public bool IsFocused { get; }
-    }
-
     public class VisualElement : Element
     {
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
-        public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1.0);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1.0);
@@ -33,32 +20,28 @@ namespace Xamarin.Forms
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
 
-        public event EventHandler<FocusEventArgs> Focused;
-        public event EventHandler<FocusEventArgs> Unfocused;
+        bool focused;
+
+        public event EventHandler Unfocused;
 
         public bool Focus()
         {
-            if (!IsFocused)
-            {
-                SetValue(IsFocusedProperty, true);
-                Focused?.Invoke(this, new FocusEventArgs(this, true));
-            }
+            focused = true;
             return true;
         }
 
         public void Unfocus()
         {
-            if (IsFocused)
+            if (focused)
             {
-                SetValue(IsFocusedProperty, false);
-                Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+                focused = false;
+                Unfocused?.Invoke(this, EventArgs.Empty);
             }
         }
     }
@@ -73,12 +56,9 @@ namespace Xamarin.Forms
 
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 
-        public event EventHandler Tapped;
-
         // The user tapped VIEW.
         public void SendTapped(View view)
         {
-            Tapped?.Invoke(view, EventArgs.Empty);
             if (Command?.CanExecute(null) == true)
                 Command.Execute(null);
         }
@@ -96,18 +76,14 @@ namespace Xamarin.Forms
         public IList<IGestureRecognizer> GestureRecognizers { get; } = new List<IGestureRecognizer>();
     }
 
-    public abstract class Layout : View
-    {
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout));
-
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-    }
-
     [ContentProperty("Children")]
-    public abstract class Layout<T> : Layout where T : View
+    public abstract class Layout<T> : View where T : View
     {
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout<T>));
+
         protected Layout() { Children = new ElementCollection<T>(this); }
 
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public IList<T> Children { get; }
         public override IEnumerable<Element> LogicalChildren => Children;
     }
@@ -137,8 +113,8 @@ namespace Xamarin.Forms
 
     public class Grid : Layout<View>
     {
-        public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid));
-        public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid));
+        public static readonly BindableProperty RowProperty = BindableProperty.Create("Row", typeof(int), typeof(Grid));
+        public static readonly BindableProperty ColumnProperty = BindableProperty.Create("Column", typeof(int), typeof(Grid));
 
         public IList<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public IList<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
@@ -168,16 +144,16 @@ namespace Xamarin.Forms
 
     public class RelativeLayout : Layout<View>
     {
-        public static readonly BindableProperty XConstraintProperty = BindableProperty.CreateAttached("XConstraint", typeof(Constraint), typeof(RelativeLayout));
-        public static readonly BindableProperty YConstraintProperty = BindableProperty.CreateAttached("YConstraint", typeof(Constraint), typeof(RelativeLayout));
-        public static readonly BindableProperty WidthConstraintProperty = BindableProperty.CreateAttached("WidthConstraint", typeof(Constraint), typeof(RelativeLayout));
-        public static readonly BindableProperty HeightConstraintProperty = BindableProperty.CreateAttached("HeightConstraint", typeof(Constraint), typeof(RelativeLayout));
+        public static readonly BindableProperty XConstraintProperty = BindableProperty.Create("XConstraint", typeof(Constraint), typeof(RelativeLayout));
+        public static readonly BindableProperty YConstraintProperty = BindableProperty.Create("YConstraint", typeof(Constraint), typeof(RelativeLayout));
+        public static readonly BindableProperty WidthConstraintProperty = BindableProperty.Create("WidthConstraint", typeof(Constraint), typeof(RelativeLayout));
+        public static readonly BindableProperty HeightConstraintProperty = BindableProperty.Create("HeightConstraint", typeof(Constraint), typeof(RelativeLayout));
     }
 
     public class AbsoluteLayout : Layout<View>
     {
-        public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.CreateAttached("LayoutBounds", typeof(Rectangle), typeof(AbsoluteLayout));
-        public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.CreateAttached("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout));
+        public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.Create("LayoutBounds", typeof(Rectangle), typeof(AbsoluteLayout));
+        public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.Create("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout));
     }
 
     public class FlexLayout : Layout<View>
@@ -185,33 +161,15 @@ namespace Xamarin.Forms
         public static readonly BindableProperty DirectionProperty = BindableProperty.Create(nameof(Direction), typeof(FlexDirection), typeof(FlexLayout));
         public static readonly BindableProperty AlignItemsProperty = BindableProperty.Create(nameof(AlignItems), typeof(FlexAlignItems), typeof(FlexLayout));
         public static readonly BindableProperty JustifyContentProperty = BindableProperty.Create(nameof(JustifyContent), typeof(FlexJustify), typeof(FlexLayout));
-        public static readonly BindableProperty GrowProperty = BindableProperty.CreateAttached("Grow", typeof(float), typeof(FlexLayout), 0f);
-        public static readonly BindableProperty ShrinkProperty = BindableProperty.CreateAttached("Shrink", typeof(float), typeof(FlexLayout), 1f);
-        public static readonly BindableProperty AlignSelfProperty = BindableProperty.CreateAttached("AlignSelf", typeof(FlexAlignSelf), typeof(FlexLayout));
+        public static readonly BindableProperty GrowProperty = BindableProperty.Create("Grow", typeof(float), typeof(FlexLayout), 0f);
+        public static readonly BindableProperty ShrinkProperty = BindableProperty.Create("Shrink", typeof(float), typeof(FlexLayout), 1f);
+        public static readonly BindableProperty AlignSelfProperty = BindableProperty.Create("AlignSelf", typeof(FlexAlignSelf), typeof(FlexLayout));
 
         public FlexDirection Direction { get => (FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
         public FlexAlignItems AlignItems { get => (FlexAlignItems)GetValue(AlignItemsProperty); set => SetValue(AlignItemsProperty, value); }
         public FlexJustify JustifyContent { get => (FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
 
         public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
-    }
-
-    [ContentProperty("Content")]
-    public class ContentView : Layout
-    {
-        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView),
-            propertyChanged: Reparent);
-
-        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public override IEnumerable<Element> LogicalChildren => Content == null ? new Element[0] : new Element[] { Content };
-
-        internal static void Reparent(BindableObject parent, object oldChild, object newChild)
-        {
-            if (oldChild is Element old)
-                old.Parent = null;
-            if (newChild is Element child)
-                child.Parent = (Element)parent;
-        }
     }
 
     public class Label : View
@@ -246,7 +204,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Button), 14.0);
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Button));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -254,22 +211,16 @@ namespace Xamarin.Forms
         public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
         public int BorderRadius { get => CornerRadius; set => CornerRadius = value; }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 
         public event EventHandler Clicked;
 
         // The user clicked the button.
-        public void SendClicked()
-        {
-            Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(null) == true)
-                Command.Execute(null);
-        }
+        public void SendClicked() => Clicked?.Invoke(this, EventArgs.Empty);
     }
 
     public class Entry : View
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Entry), null, BindingMode.TwoWay);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Entry));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Entry));
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Entry), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Entry), 14.0);
@@ -291,14 +242,12 @@ namespace Xamarin.Forms
 
     public abstract class ImageSource
     {
-        public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-        public static implicit operator ImageSource(string file) => FromFile(file);
+        public static implicit operator ImageSource(string file) => new FileImageSource { File = file };
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public string File { get; set; }
-        public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
     }
 
     public class Image : View
@@ -338,8 +287,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView),
             propertyChanged: (b, o, n) => ((ListView)b).MakeCells());
         public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(ListView));
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWay,
-            (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView),
+            propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView));
         public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView));
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView));
@@ -407,7 +356,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IntentProperty = BindableProperty.Create(nameof(Intent), typeof(TableIntent), typeof(TableView), TableIntent.Data);
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(TableView));
         public static readonly BindableProperty RootProperty = BindableProperty.Create(nameof(Root), typeof(TableRoot), typeof(TableView),
-            propertyChanged: ContentView.Reparent);
+            propertyChanged: Reparent);
 
         public TableView() { Root = new TableRoot(); }
 
@@ -432,15 +381,12 @@ namespace Xamarin.Forms
         }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public int Count => items.Count;
-        public T this[int index] => items[index];
         public override IEnumerable<Element> LogicalChildren => items;
 
         public void Add(T item) => items.Add(item);
         public void Insert(int index, T item) => items.Insert(index, item);
         public bool Remove(T item) => items.Remove(item);
         public bool Contains(T item) => items.Contains(item);
-        public void Clear() => items.Clear();
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -485,7 +431,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(EntryCell));
         public static readonly BindableProperty LabelColorProperty = BindableProperty.Create(nameof(LabelColor), typeof(Color), typeof(EntryCell), Color.Default);
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(EntryCell), null, BindingMode.TwoWay);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(EntryCell));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(EntryCell));
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(EntryCell), Keyboard.Default);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(EntryCell));
@@ -508,10 +454,10 @@ namespace Xamarin.Forms
     public class ViewCell : Cell
     {
         public static readonly BindableProperty ViewProperty = BindableProperty.Create(nameof(View), typeof(View), typeof(ViewCell),
-            propertyChanged: ContentView.Reparent);
+            propertyChanged: Reparent);
 
         public View View { get => (View)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
-        public override IEnumerable<Element> LogicalChildren => View == null ? new Element[0] : new Element[] { View };
+        public override IEnumerable<Element> LogicalChildren => One(View);
     }
 
     public class ToolbarItem : Element
@@ -519,22 +465,15 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ToolbarItem));
         public static readonly BindableProperty NameProperty = BindableProperty.Create(nameof(Name), typeof(string), typeof(ToolbarItem));
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(ToolbarItem));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Name { get => (string)GetValue(NameProperty); set => SetValue(NameProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public FileImageSource Icon { get => IconImageSource as FileImageSource; set => IconImageSource = value; }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 
         public event EventHandler Clicked;
 
         // The user tapped the item.
-        public void Activate()
-        {
-            Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(null) == true)
-                Command.Execute(null);
-        }
+        public void Activate() => Clicked?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -15,13 +15,13 @@ namespace Xamarin.Forms.Xaml
         object ProvideValue(IServiceProvider serviceProvider);
     }
 
-    public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+    public enum XamlCompilationOptions { Compile = 2 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class)]
     public sealed class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
-        public XamlCompilationOptions XamlCompilationOptions { get; }
+        // The loader reads the XAML at run time either way.
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 
     // {StaticResource key}: the loader looks the key up in the resources of the elements around it.
@@ -154,9 +154,7 @@ namespace Xamarin.Forms.Xaml
 
         void AddContent(object target, object value, XElement node)
         {
-            if (target is ResourceDictionary dictionary)
-                dictionary[(string)node.Attribute(X + "Key")] = value;
-            else if (target.GetType().GetCustomAttribute<ContentPropertyAttribute>(true) is ContentPropertyAttribute content)
+            if (target.GetType().GetCustomAttribute<ContentPropertyAttribute>(true) is ContentPropertyAttribute content)
                 SetOrAdd(target, Reflect.Property(target.GetType(), content.Name), value, node);
             else
                 Add(target, value, node);
@@ -169,18 +167,19 @@ namespace Xamarin.Forms.Xaml
                 throw Error(node, $"{target.GetType().Name} has no such property");
             var current = property.GetValue(target);
             if (current != null && value != null && !property.PropertyType.IsInstanceOfType(value))
-            {
-                if (current is ResourceDictionary dictionary)
-                    dictionary[(string)node.Attribute(X + "Key")] = value;
-                else
-                    Add(current, value, node);
-            }
+                Add(current, value, node);
             else
                 property.SetValue(target, value is string text ? Convert(text, property.PropertyType) : value);
         }
 
+        // A resource dictionary takes the value under its x:Key; another collection through its Add.
         static void Add(object collection, object value, XElement node)
         {
+            if (collection is ResourceDictionary dictionary)
+            {
+                dictionary[(string)node.Attribute(X + "Key")] = value;
+                return;
+            }
             var add = collection.GetType().GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1
                 && m.GetParameters()[0].ParameterType.IsInstanceOfType(value));
             if (add == null)
@@ -337,14 +336,10 @@ namespace Xamarin.Forms.Xaml
                 return Enum.Parse(type, text, true);
             if ((type == typeof(double) || type == typeof(Font)) && char.IsLetter(text[0]) && Enum.TryParse(text, out NamedSize size))
                 return type == typeof(Font) ? new Font(Device.GetNamedSize(size)) : (object)Device.GetNamedSize(size);
-            if (type == typeof(Font))
-                return new Font(double.Parse(text, invariant));
             if (type == typeof(Color))
             {
                 if (text.StartsWith("#"))
                     return Color.FromHex(text);
-                if (text == nameof(Color.Default))
-                    return Color.Default;
                 var known = System.Drawing.Color.FromName(text);
                 if (!known.IsKnownColor)
                     throw new FormatException("Unknown colour " + text);

@@ -56,7 +56,7 @@ namespace SyroFen.Tests
         {
             var phone = new Phone();
             phone.Start(AllPermissions);
-            phone.WaitFor("- 1042");
+            phone.WaitFor("- 0517 | EMGZ310.ComACT\n- 1042 | EMGZ310.ComACT");
             return phone;
         }
 

@@ -50,6 +50,7 @@ namespace SyroFen.Tests
             string error = null;
             int gain = 0;
             com.OnError += code => error = code;
+            com.OnInitialized += (sender, e) => { };
             com.OnParameterChanged += (p, value) => { if (p == RALVIDORCom.Parameter.Gain) gain = value; };
             Phone.OnUi(() => { com.Connect(ServiceOf("0517")); return true; });
             phone.Run("wait 0.3");
@@ -134,7 +135,11 @@ namespace SyroFen.Tests
                 RALVIDORDevice.CurrentDevice.StartData();
                 return true;
             });
-            Assert.Contains("Weight [kg]: (2.00)\n[Set value]\n!! Calibrate | Done | [OK]", phone.Run("wait 0.3"));
+            Assert.Contains("Weight [kg]: (2.00)\n[Set value]\n!! Calibrate | Done | [OK]", phone.WaitFor("!! Calibrate"));
+            for (int i = 0; i < 10 && forces.Count == 0; i++)
+            {
+                phone.Run("wait 0.3");
+            }
             MessagingCenter.Unsubscribe<RALVIDORDevice, DeviceData>(forces, "OnDataChanged");
             // 2 kg = 19.613 N, sent in mN: the present load now reads that.
             Assert.InRange((int)forces[0], 18800, 20400);

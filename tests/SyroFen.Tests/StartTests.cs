@@ -30,8 +30,7 @@ namespace SyroFen.Tests
             Assert.DoesNotContain("Sensors", screen);
 
             phone.Run("choose Allow");
-            screen = phone.WaitFor("- 1042");
-            Assert.Contains("== Sensors ==\n[Rescan]\n- 0517 | EMGZ310.ComACT\n- 1042 | EMGZ310.ComACT", screen);
+            screen = phone.WaitFor("== Sensors ==\n[Rescan]\n- 0517 | EMGZ310.ComACT\n- 1042 | EMGZ310.ComACT");
             Assert.DoesNotContain("HR Monitor", screen);
         }
 
