@@ -39,9 +39,19 @@ namespace Xamarin.Forms.Platform.Android
             Looper.MainLooper.PostDelayed(Tick, (long)interval.TotalMilliseconds);
         }
 
+        // A page of an application started again since is no longer on the screen: it shows nothing.
+        static bool OnScreen(Element element)
+        {
+            while (element.Parent != null)
+                element = element.Parent;
+            return element == Application.Current;
+        }
+
         public Task DisplayAlert(Page page, string title, string message, string cancel)
         {
             var result = new TaskCompletionSource();
+            if (!OnScreen(page))
+                return result.Task;
             activity.RunOnUiThread(() =>
             {
                 var builder = new AlertDialog.Builder(activity).SetTitle(title).SetMessage(message);
@@ -56,6 +66,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             var result = new TaskCompletionSource<string>();
             buttons = buttons ?? new string[0];
+            if (!OnScreen(page))
+                return result.Task;
             activity.RunOnUiThread(() =>
             {
                 var builder = new AlertDialog.Builder(activity).SetTitle(title).SetItems(buttons, (s, e) => result.TrySetResult(buttons[e.Which]));

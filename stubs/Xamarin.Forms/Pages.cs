@@ -177,11 +177,16 @@ namespace Xamarin.Forms
     {
         Page mainPage;
 
-        public Application() { Current = this; }
+        // A new application takes the screen: the previous one's page leaves it.
+        public Application()
+        {
+            Current?.MainPage?.SendDisappearing();
+            Current = this;
+        }
 
         public static Application Current { get; private set; }
 
-        // Setting it makes the old page disappear and the new one appear.
+        // Setting it makes the old page disappear and the new one appear (on the screen: the current application's).
         public Page MainPage
         {
             get { return mainPage; }
@@ -190,14 +195,16 @@ namespace Xamarin.Forms
                 if (mainPage == value)
                     return;
                 var old = mainPage;
-                old?.SendDisappearing();
+                if (Current == this)
+                    old?.SendDisappearing();
                 if (old != null)
                     old.Parent = null;
                 mainPage = value;
                 if (value != null)
                     value.Parent = this;
                 OnPropertyChanged();
-                value?.SendAppearing();
+                if (Current == this)
+                    value?.SendAppearing();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using Android.OS;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -42,6 +43,19 @@ namespace SyroFen.Tests
             }
             Assert.True(screen.Contains(text), screen + "\nERRORS: " + string.Join("\n", Android.App.ActivityThread.Errors));
             return screen;
+        }
+
+        // Waits up to ten seconds until the screen matches PATTERN.
+        public Match WaitFor(Regex pattern)
+        {
+            var clock = Stopwatch.StartNew();
+            var match = pattern.Match(host.Screen());
+            while (!match.Success && clock.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                match = pattern.Match(host.Run("wait 0.2"));
+            }
+            Assert.True(match.Success, host.Screen());
+            return match;
         }
 
         public static T OnUi<T>(Func<T> function)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Reflection;
 using SyroFen.Pages;
 using Xunit;
@@ -40,7 +41,7 @@ namespace SyroFen.Tests
         }
 
         [Fact]
-        public void SettingsAreLimitedToTheSensorsRangeAndReadBack()
+        public async Task SettingsAreLimitedToTheSensorsRangeAndReadBack()
         {
             Phone.OnSensor("0517");
             var settings = RALVIDORDevice.CurrentDevice.GetDeviceSettings();
@@ -53,7 +54,7 @@ namespace SyroFen.Tests
                 settings.SetSysF(3000000f);
                 return true;
             });
-            Phone.OnUi(() => settings.RefreshData()).Wait();
+            await Phone.OnUi(() => settings.RefreshData());
 
             Assert.Equal(0.1f, settings.Filter);
             Assert.Equal(20f, settings.Gain);

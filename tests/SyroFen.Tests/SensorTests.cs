@@ -26,8 +26,7 @@ namespace SyroFen.Tests
         {
             var phone = Phone.OnSensor("0517");
             var values = new Regex(@"\[Start measurement\]\n *(\d+\.\d\d)\n *\d+\.\d\d\n *\d+\.\d\d\nN\nV\nmA\nInput\n-?\d+\.\d\d\nmV");
-            var first = values.Match(phone.WaitFor("Input"));
-            Assert.True(first.Success);
+            var first = phone.WaitFor(values);
             Assert.NotEqual(first.Groups[1].Value, values.Match(phone.Run("wait 1")).Groups[1].Value);
 
             Assert.Contains("== Sensors ==", phone.Run("back"));
@@ -100,12 +99,17 @@ namespace SyroFen.Tests
             Assert.Equal(2.5f, settings.Filter);
             Assert.Equal(1.25f, settings.Gain);
             Assert.Equal(-12, settings.Offset);
+        }
 
-            var share = Regex.Match(phone.Run("tap share"), "share: .* (/.*_0517_Config.txt)");
+        [Fact]
+        public void ShareWritesTheConfigurationFileAndSharesIt()
+        {
+            var phone = Phone.OnSensor("0517");
+            phone.Run("tap Configure");
+            phone.Run("type Password 0000");
+            var share = Regex.Match(phone.Run("tap share"), "share: Back   \\|   0517 (/.*_0517_Config.txt)");
             Assert.True(share.Success);
-            var json = File.ReadAllText(share.Groups[1].Value);
-            Assert.Contains("\"filter\": \"2.5\"", json);
-            Assert.Contains("\"offset\": \"-12\"", json);
+            Assert.Equal(RALVIDORDevice.CurrentDevice.GetDeviceSettings().RawJSON(), File.ReadAllText(share.Groups[1].Value));
         }
 
         [Fact]
