@@ -222,6 +222,7 @@ namespace Android.App
     public class Notification : Java.Lang.Object
     {
         string title, text;
+        internal int icon;
         public override string ToString() => $"notification: {title}: {text}";
 
         public class Builder
@@ -230,6 +231,7 @@ namespace Android.App
             public Builder(Context context, string channelId) { }
             public Builder SetContentTitle(string title) { notification.title = title; return this; }
             public Builder SetContentText(string text) { notification.text = text; return this; }
+            public Builder SetSmallIcon(int icon) { notification.icon = icon; return this; }
             public Notification Build() => notification;
         }
     }
@@ -238,7 +240,9 @@ namespace Android.App
     {
         internal static readonly NotificationManager Instance = new NotificationManager();
         public void CreateNotificationChannel(NotificationChannel channel) { }
-        public void Notify(int id, Notification notification) => ActivityThread.Notifications[id] = notification;
+        // As Android does, a notification without a small icon is refused.
+        public void Notify(int id, Notification notification) => ActivityThread.Notifications[id] =
+            notification.icon != 0 ? notification : throw new ArgumentException("Invalid notification (no valid small icon)");
         public void CancelAll() => ActivityThread.Notifications.Clear();
     }
 }

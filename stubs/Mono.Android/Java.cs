@@ -61,5 +61,10 @@ namespace Android
         {
             public const int Transparent = 17170445;
         }
+
+        public static class Drawable
+        {
+            public const int IcDialogInfo = 17301659;
+        }
     }
 }

@@ -66,6 +66,17 @@ namespace SyroFen.Tests
         }
 
         [Fact]
+        public void MeasurementShowsAndRecordsTheForceInTheSensorsUnit()
+        {
+            var phone = OnMeasurementSettings();
+            Phone.OnUi(() => { RALVIDORDevice.CurrentDevice.GetDeviceSettings().SetUnit(RALVIDORDeviceSettings.ForceUnit.KG); return true; });
+            Assert.Matches(@"\n\d+\.\d\d kg\n\[Stop measurement\]", phone.Run("tap Start measurement"));
+            phone.Run("tap Stop measurement");
+            var share = Regex.Match(phone.Run("tap Export"), @"share: .* (/.*\.csv)");
+            Assert.Equal("timestamp(ms),force(kg)", File.ReadAllLines(share.Groups[1].Value)[1]);
+        }
+
+        [Fact]
         public void MeasurementStopsByItselfAtTheEnd()
         {
             var phone = Phone.OnSensor("0517");

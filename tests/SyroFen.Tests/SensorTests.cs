@@ -109,7 +109,11 @@ namespace SyroFen.Tests
             phone.Run("type Password 0000");
             var share = Regex.Match(phone.Run("tap share"), "share: Back   \\|   0517 (/.*_0517_Config.txt)");
             Assert.True(share.Success);
-            Assert.Equal(RALVIDORDevice.CurrentDevice.GetDeviceSettings().RawJSON(), File.ReadAllText(share.Groups[1].Value));
+            var json = File.ReadAllText(share.Groups[1].Value);
+            Assert.Equal(RALVIDORDevice.CurrentDevice.GetDeviceSettings().RawJSON(), json);
+            // The sensor is a force gauge (0) with a 4-20 mA output (1).
+            Assert.Contains("\"mode\" : {\"value\" : \"0\"", json);
+            Assert.Contains("\"output\" : {\"value\" : \"1\"", json);
         }
 
         [Fact]

@@ -24,6 +24,10 @@ namespace SyroFen.Tests
             recorder.Close();
 
             Assert.Equal(new[] { "{\"settings\": {}}", "timestamp(ms),force(N)", "1000,1.5", "2000,-0.25" }, File.ReadAllLines(path));
+
+            var again = Recorder<MeasurementEntry>.FromPreviousRecording(new CSVMeasurementEntryConverter(), path);
+            again.Close();
+            Assert.Equal(new[] { 1.5f, -0.25f }, again.List.Select(e => e.force));
         }
 
         [Fact]

@@ -141,10 +141,10 @@ namespace SyroFen
                 });
                 builder.SetNegativeButton("Cancel", (senderAlert, args) =>
                 {
-                    ShowLocationErrorDialog();
                     displayingDialog = false;
                     _doRequestPermission = true;
                     dialog.Hide();
+                    ShowLocationErrorDialog();
                 });
                 dialog = builder.Create();
                 dialog.Show();

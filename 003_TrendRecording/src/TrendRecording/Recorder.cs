@@ -95,7 +95,10 @@ namespace TrendRecording
         {
             using (var sr = new StreamReader(filepath))
             {
-                sr.ReadLine();
+                if (sr.ReadLine() != _converter.FirstCsvLine())
+                {
+                    sr.ReadLine();
+                }
 
                 while (!sr.EndOfStream)
                 {

@@ -363,7 +363,7 @@ namespace SyroFen
                     text = text.Remove(text.IndexOf("."), 1);
                 }
             }
-            while (text.LastIndexOf("-") > 1)
+            while (text.LastIndexOf("-") > 0)
             {
                 text = text.Remove(text.LastIndexOf("-"), 1);
             }

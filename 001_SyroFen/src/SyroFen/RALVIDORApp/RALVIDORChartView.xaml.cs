@@ -69,7 +69,7 @@ namespace SyroFen.Pages {
             string csvFileName = "RALVIDOR EMGZ310.ComACT_" + _ralvidorDevice.SerialNumber + "_" + dateTime + ".csv";
             string csvFilePath = Path.Combine(FileSystem.CacheDirectory, csvFileName);
             string metadata = ralvidorDevice.GetDeviceSettings().RawJSON();
-            _recorder = Recorder<MeasurementEntry>.CreateNewRecording(new CSVMeasurementEntryConverter(), csvFilePath,
+            _recorder = Recorder<MeasurementEntry>.CreateNewRecording(new CSVMeasurementEntryConverter(ralvidorDevice.GetDeviceSettings().Unit.ToLocalizedString()), csvFilePath,
                 metadata);
 
             GraphList = new ObservableCollection<GraphEntry>();
@@ -244,6 +244,7 @@ namespace SyroFen.Pages {
                 "OnDataChanged");
             MessagingCenter.Unsubscribe<App>(this, "OnSleep");
             MessagingCenter.Unsubscribe<App>(this, "OnResume");
+            DeviceDisplay.MainDisplayInfoChanged -= OnMainDisplayInfoChanged;
             DependencyService.Get<INativeTasks>().ExecuteTask("canSleep", null);
             DependencyService.Get<INativeTasks>().ExecuteTask("screenorientationPortrait", null);
             if (Device.RuntimePlatform == Device.iOS) {
@@ -253,7 +254,7 @@ namespace SyroFen.Pages {
 
         void UpdateForceUI(int rawForceData) {
             if (_ralvidorDevice.GetDeviceSettings() == null) return;
-            forceDisplay.Text = string.Format(CultureInfo.InvariantCulture, "{0:f2}", RALVIDORDeviceSettings.ConvertNToUnit(rawForceData / 1000f, _ralvidorDevice.GetDeviceSettings().Unit)) + " N";
+            forceDisplay.Text = string.Format(CultureInfo.InvariantCulture, "{0:f2}", RALVIDORDeviceSettings.ConvertNToUnit(rawForceData / 1000f, _ralvidorDevice.GetDeviceSettings().Unit)) + " " + _ralvidorDevice.GetDeviceSettings().Unit.ToLocalizedString();
         }
         private void StartSecondsTicker() {
             Device.StartTimer(TimeSpan.FromSeconds(1), () => {

@@ -347,14 +347,14 @@ namespace SyroFen
         {
             var p = DefaultParameters[3];
             m_com.SetParameter(RALVIDORCom.Parameter.SysF, p.GetIntValue(ConvertUnitToN(value, Unit)));
-            SysF = p.GetFloatValue(p.GetIntValue(value));
+            SysF = ConvertNToUnit(p.GetFloatValue(p.GetIntValue(ConvertUnitToN(value, Unit))), Unit);
         }
 
         public void SetFmOut(float value)
         {
             var p = DefaultParameters[4];
             m_com.SetParameter(RALVIDORCom.Parameter.FmOut, p.GetIntValue(ConvertUnitToN(value, Unit)));
-            FmOut = p.GetFloatValue(p.GetIntValue(value));
+            FmOut = ConvertNToUnit(p.GetFloatValue(p.GetIntValue(ConvertUnitToN(value, Unit))), Unit);
         }
 
         public void SetOffset(int value)
@@ -385,8 +385,8 @@ namespace SyroFen
         public string RawJSON()
         {
             return "{\"settings\": {" +
-                "\"mode\" : {\"value\" : \"" + ((int)OutputMode).ToString() + "\",\"comment\" : \"0 = Voltage Gauge; 1 = Force Gauge\"}," +
-                "\"output\" : {\"value\" : \"" + ((int)DeviceMode).ToString() + "\",\"comment\" : \"0 = 4 to 20; 1 = 0 to 20\"}," +
+                "\"mode\" : {\"value\" : \"" + ((int)DeviceMode).ToString() + "\",\"comment\" : \"0 = Force Gauge; 1 = Voltage Gauge\"}," +
+                "\"output\" : {\"value\" : \"" + ((int)OutputMode).ToString() + "\",\"comment\" : \"0 = 0 to 20; 1 = 4 to 20\"}," +
                 "\"unit\": \"" + Unit.ToString() + "\"," +
                 "\"filter\": \"" + Filter.ToString() + "\"" +
                 "}," +

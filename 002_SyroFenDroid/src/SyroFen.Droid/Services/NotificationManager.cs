@@ -33,6 +33,7 @@ namespace SyroFen.Droid
             var notification = new Notification.Builder(DroidCore.Current.MainActivity, channelId)
                 .SetContentTitle(title)
                 .SetContentText(message)
+                .SetSmallIcon(Android.Resource.Drawable.IcDialogInfo)
                 .Build();
             Manager.Notify(messageId, notification);
             return messageId;

@@ -7,9 +7,16 @@ namespace SyroFen
 {
     public class CSVMeasurementEntryConverter : CsvLineConverter<MeasurementEntry>
     {
+        private readonly string _unit;
+
+        public CSVMeasurementEntryConverter(string unit = "N")
+        {
+            _unit = unit;
+        }
+
         public override string FirstCsvLine()
         {
-            return "timestamp(ms),force(N)";
+            return "timestamp(ms),force(" + _unit + ")";
         }
 
         public override string ConvertToString(MeasurementEntry input)

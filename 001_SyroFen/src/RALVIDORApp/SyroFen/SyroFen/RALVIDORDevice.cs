@@ -44,6 +44,7 @@ namespace SyroFen
 
             if (m_device == null)
             {
+                App.Adapter.DeviceDisconnected -= OnDeviceDisconnected;
                 return;
             }
             SerialNumber = SerialConverter.ConvertString(device.ServiceID);

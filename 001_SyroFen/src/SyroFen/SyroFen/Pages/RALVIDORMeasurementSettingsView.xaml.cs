@@ -111,7 +111,7 @@ namespace SyroFen
                 while (text.LastIndexOf(",") > text.IndexOf(",")) text = text.Remove(text.LastIndexOf(","), 1);
             if (text.IndexOf(",") > 0 && text.IndexOf(".") > text.IndexOf(","))
                 while (text.IndexOf(".") > text.IndexOf(",")) text = text.Remove(text.IndexOf("."), 1);
-            while (text.LastIndexOf("-") > 1) text = text.Remove(text.LastIndexOf("-"), 1);
+            while (text.LastIndexOf("-") > 0) text = text.Remove(text.LastIndexOf("-"), 1);
             return text;
         }
     }
