@@ -16,8 +16,8 @@ namespace SyroFen
         public static MainActivity Instance;
 
         // permissions
-        readonly int code = 1;
-        readonly int code2 = 2;
+        readonly int permissionsRequestCode = 1;
+        readonly int locationSettingsRequestCode = 2;
         bool _doRequestPermission = true;
 
         private readonly string[] permissions = new string[]
@@ -40,9 +40,9 @@ namespace SyroFen
             LoadApplication(new App(adapter));
             ActionBar.SetIcon(Android.Resource.Color.Transparent);
 
-            var pluginInstance = SyroFen.Droid.DroidCore.Current;
-            pluginInstance.MainWindow = Window;
-            pluginInstance.MainActivity = this;
+            var droidCore = SyroFen.Droid.DroidCore.Current;
+            droidCore.MainWindow = Window;
+            droidCore.MainActivity = this;
         }
 
         protected override void OnResume()
@@ -85,7 +85,7 @@ namespace SyroFen
                 || perm5 != Android.Content.PM.Permission.Granted)
             {
                 Console.WriteLine($"######## REQUESTING PERMISSIONS");
-                RequestPermissions(permissions, code);       // on result is called after this
+                RequestPermissions(permissions, permissionsRequestCode);       // on result is called after this
             }
 
             if (!IsLocationEnabled(this))
@@ -99,7 +99,7 @@ namespace SyroFen
             Console.WriteLine($"######## ON PERMISSION RESULT - requestCode:{requestCode} " +
                 $"permissions:{string.Join(",", permissions)} grantResults:{string.Join(",", grantResults.Select(r => r.ToString()))}");
             
-            if (requestCode == code && grantResults.Length > 0)
+            if (requestCode == permissionsRequestCode && grantResults.Length > 0)
             {
                 if (grantResults[0] == Android.Content.PM.Permission.Denied)
                     ShowLocationAlert(true);
@@ -132,7 +132,7 @@ namespace SyroFen
                     else
                     {
                         Intent intent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
-                        StartActivityForResult(intent, code2);
+                        StartActivityForResult(intent, locationSettingsRequestCode);
                     }
 
                     displayingDialog = false;
@@ -188,7 +188,7 @@ namespace SyroFen
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            if (requestCode == code2 && !IsLocationEnabled(this))
+            if (requestCode == locationSettingsRequestCode && !IsLocationEnabled(this))
                 ShowLocationErrorDialog();
         }
     }

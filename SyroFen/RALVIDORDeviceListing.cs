@@ -76,12 +76,12 @@ namespace SyroFen
                         foreach (IDevice dev in bleDevices)
                         {
                             String compARight = "";
-                            String compBLeft = dev.ServiceID;
+                            String compALeft = dev.ServiceID;
                             compARight = device.ServiceID;
 
-                            compBLeft = SerialConverter.ConvertString(compBLeft);
+                            compALeft = SerialConverter.ConvertString(compALeft);
                             compARight = SerialConverter.ConvertString(compARight);
-                            if (compBLeft.CompareTo(compARight) < 0)
+                            if (compALeft.CompareTo(compARight) < 0)
                             {
                                 position++;
                             }

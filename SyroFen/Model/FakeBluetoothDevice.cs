@@ -32,13 +32,13 @@ namespace SyroFen
 			ExecuteCommand(cmd, param1, param2);
 		}
 
-		void ExecuteCommand(byte p1, int p2, int p3)
+		void ExecuteCommand(byte commandCode, int value1, int value2)
 		{
-			RALVIDORCom.CommandCodes cmd = (RALVIDORCom.CommandCodes)p1;
+			RALVIDORCom.CommandCodes cmd = (RALVIDORCom.CommandCodes)commandCode;
 			switch (cmd)
 			{
 			case RALVIDORCom.CommandCodes.SetCommand:
-				RALVIDORCom.Command actCmd = (RALVIDORCom.Command)(p2);
+				RALVIDORCom.Command actCmd = (RALVIDORCom.Command)value1;
 				switch (actCmd)
 				{
 				case RALVIDORCom.Command.StartData:
@@ -49,15 +49,15 @@ namespace SyroFen
 			}
 		}
 
-		void SendCommand(byte p1, int p2, int p3)
+		void SendCommand(byte responseCode, int value1, int value2)
 		{
 			byte[] data = new byte[20];
 			using (var stream = new MemoryStream(data))
 			{
 				BinaryWriter bw = new BinaryWriter(stream);
-				bw.Write(p1);
-				bw.Write(ReverseOrder(p2));
-				bw.Write(ReverseOrder(p3));
+				bw.Write(responseCode);
+				bw.Write(ReverseOrder(value1));
+				bw.Write(ReverseOrder(value2));
 			}
 			OnDataChanged(data);
 		}

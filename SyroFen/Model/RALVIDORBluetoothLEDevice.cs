@@ -37,15 +37,15 @@ namespace SyroFen
 		{
 			connecting = true;
 			var serviceId = m_service.ID;
-			var RALVIDORServiceIDRXString = new Guid(CharacteristicIdRALVIDORComRXBase.ToString().Substring(0, 30) + serviceId.ToString().Substring(30));
-			var RALVIDORServiceIDTXString = new Guid(CharacteristicIdRALVIDORComTXBase.ToString().Substring(0, 30) + serviceId.ToString().Substring(30));
+			var characteristicIdRX = new Guid(CharacteristicIdRALVIDORComRXBase.ToString().Substring(0, 30) + serviceId.ToString().Substring(30));
+			var characteristicIdTX = new Guid(CharacteristicIdRALVIDORComTXBase.ToString().Substring(0, 30) + serviceId.ToString().Substring(30));
 
-			RALVIDORComRX = m_service.Characteristics.FirstOrDefault(c => c.ID == RALVIDORServiceIDRXString);
-			RALVIDORComTX = m_service.Characteristics.FirstOrDefault(c => c.ID == RALVIDORServiceIDTXString);
+			RALVIDORComRX = m_service.Characteristics.FirstOrDefault(c => c.ID == characteristicIdRX);
+			RALVIDORComTX = m_service.Characteristics.FirstOrDefault(c => c.ID == characteristicIdTX);
 
 			if (connecting && RALVIDORComRX == null)
 			{
-				RALVIDORComRX = await m_service.GetCharacteristicAsync(RALVIDORServiceIDRXString);
+				RALVIDORComRX = await m_service.GetCharacteristicAsync(characteristicIdRX);
 					if (RALVIDORComRX.CanRead)
 					{
 					await RALVIDORComRX.ReadAsync();
@@ -55,7 +55,7 @@ namespace SyroFen
 
 			if (connecting && RALVIDORComTX == null)
 			{
-				RALVIDORComTX = await m_service.GetCharacteristicAsync(RALVIDORServiceIDTXString);
+				RALVIDORComTX = await m_service.GetCharacteristicAsync(characteristicIdTX);
 			}
 			if (connecting)
 			{

@@ -40,9 +40,9 @@ namespace SyroFen
                             VerticalOptions = LayoutOptions.CenterAndExpand
                         }
                     } };
-                    var c = new ViewCell { View = btn };
-                    serialSection.Add(c);
-                    c.Tapped += SerialButtonClicked;
+                    var setSerialCell = new ViewCell { View = btn };
+                    serialSection.Add(setSerialCell);
+                    setSerialCell.Tapped += SerialButtonClicked;
                     listView.Root.Add(serialSection);
                 }
             }

@@ -154,10 +154,10 @@ namespace SyroFen.Pages {
                 return;
             }
 
-            double newton = RALVIDORDeviceSettings.ConvertNToUnit(data.force / 1000f, _ralvidorDevice.GetDeviceSettings().Unit);
-            _accumulatedForcesFile.Add((float)newton);
-            _accumulatedForcesGraph.Add((float)newton);
-            _mostRecentMeasuredValue = (float)newton;
+            double force = RALVIDORDeviceSettings.ConvertNToUnit(data.force / 1000f, _ralvidorDevice.GetDeviceSettings().Unit);
+            _accumulatedForcesFile.Add((float)force);
+            _accumulatedForcesGraph.Add((float)force);
+            _mostRecentMeasuredValue = (float)force;
         }
         
         private void StartMeasurementTicker(float period) {

@@ -146,8 +146,8 @@ namespace SyroFen
 				{
 					if (isTopPage)
 					{
-						RALVIDORDeviceView pge = new RALVIDORDeviceView(e.SelectedItem as IDevice, this);
-						await Navigation.PushAsync(pge);
+						RALVIDORDeviceView deviceView = new RALVIDORDeviceView(e.SelectedItem as IDevice, this);
+						await Navigation.PushAsync(deviceView);
 						((ListView)sender).SelectedItem = null;
 						isTopPage = false;
 					}
