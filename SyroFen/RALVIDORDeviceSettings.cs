@@ -163,43 +163,35 @@ namespace SyroFen
             switch (p)
             {
                 case RALVIDORCom.Parameter.Output:
-                    var p1 = DefaultParameters[0];
-                    OutputMode = (OutputModes)p1.Limit(value);
+                    OutputMode = (OutputModes)DefaultParameters[0].Limit(value);
                     break;
 
                 case RALVIDORCom.Parameter.Filter:
-                    var p2 = DefaultParameters[1];
-                    Filter = p2.GetFloatValue(value);
+                    Filter = DefaultParameters[1].GetFloatValue(value);
                     break;
 
                 case RALVIDORCom.Parameter.Unit:
-                    var p3 = DefaultParameters[2];
-                    Unit = (ForceUnit)p3.Limit(value);
+                    Unit = (ForceUnit)DefaultParameters[2].Limit(value);
                     break;
 
                 case RALVIDORCom.Parameter.SysF:
-                    var p4 = DefaultParameters[3];
-                    SysF = ConvertNToUnit(p4.GetFloatValue(value), Unit);
+                    SysF = ConvertNToUnit(DefaultParameters[3].GetFloatValue(value), Unit);
                     break;
 
                 case RALVIDORCom.Parameter.FmOut:
-                    var p5 = DefaultParameters[4];
-                    FmOut = ConvertNToUnit(p5.GetFloatValue(value), Unit);
+                    FmOut = ConvertNToUnit(DefaultParameters[4].GetFloatValue(value), Unit);
                     break;
 
                 case RALVIDORCom.Parameter.Offset:
-                    var p6 = DefaultParameters[5];
-                    Offset = p6.Limit(value);
+                    Offset = DefaultParameters[5].Limit(value);
                     break;
 
                 case RALVIDORCom.Parameter.Gain:
-                    var p7 = DefaultParameters[6];
-                    Gain = p7.GetFloatValue(value);
+                    Gain = DefaultParameters[6].GetFloatValue(value);
                     break;
 
                 case RALVIDORCom.Parameter.Mode:
-                    var p8 = DefaultParameters[7];
-                    DeviceMode = (DeviceModes)p8.Limit(value);
+                    DeviceMode = (DeviceModes)DefaultParameters[7].Limit(value);
                     break;
             }
         }
@@ -226,7 +218,7 @@ namespace SyroFen
 
         public async Task RefreshData()
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < (int)RALVIDORCom.Parameter.NumberOfParameters; i++)
             {
                 await GetData((RALVIDORCom.Parameter)i);
             }
@@ -238,9 +230,9 @@ namespace SyroFen
             var errorString = "";
             var gotResult = false;
             var gotError = false;
-            RALVIDORCom.ParameterChangedEventHandler paramHandler = new RALVIDORCom.ParameterChangedEventHandler((RALVIDORCom.Parameter p2, int value) =>
+            RALVIDORCom.ParameterChangedEventHandler paramHandler = new RALVIDORCom.ParameterChangedEventHandler((RALVIDORCom.Parameter changedParameter, int value) =>
              {
-                 if (p2 == p)
+                 if (changedParameter == p)
                  {
                      retValue = value;
                      gotResult = true;
@@ -280,9 +272,9 @@ namespace SyroFen
                             m_com.SetCommand(RALVIDORCom.Command.StopData);
                             await Task.Delay(500);
                         }
-                        var p2 = (RALVIDORCom.Parameter)(((int)p + 1) % 8);
-                        Console.WriteLine($"Retry ... {p2}" + i.ToString());
-                        m_com.GetParameter(p2);
+                        var nextParameter = (RALVIDORCom.Parameter)(((int)p + 1) % (int)RALVIDORCom.Parameter.NumberOfParameters);
+                        Console.WriteLine($"Retry ... {nextParameter}" + i.ToString());
+                        m_com.GetParameter(nextParameter);
                         await Task.Delay(100);
                         Console.WriteLine($"Retry ... {p}" + i.ToString());
                         m_com.GetParameter(p);

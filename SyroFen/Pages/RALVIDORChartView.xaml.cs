@@ -229,7 +229,7 @@ namespace SyroFen.Pages {
             });
             int majorStepFactor = 10; // 10 displayed ticks means 11 data lines
             int majorStep = (int)Math.Ceiling(timestampInMinutes / majorStepFactor);
-            ((chart.HorizontalAxis as NumericalAxis)).MajorStep = majorStep;
+            (chart.HorizontalAxis as NumericalAxis).MajorStep = majorStep;
 
             _accumulatedForcesGraph.Clear();
         }

@@ -77,7 +77,7 @@ namespace SyroFen
 
             unitDisplay.Tapped += async (sender, e) =>
             {
-                var actions = new string[5];
+                var actions = new string[(int)RALVIDORDeviceSettings.ForceUnit.NumberOfUnits];
                 for (int i  = 0; i < actions.Length; i++)
                 {
                     actions[i] = ((RALVIDORDeviceSettings.ForceUnit)i).ToLocalizedString();
@@ -318,7 +318,6 @@ namespace SyroFen
 
         private void OnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            var test = IsBusy;
         }
 
         private void OnEntryChanged(object sender, EventArgs e)
